@@ -124,14 +124,14 @@ namespace TALNEVEL
             }
             else
             {
-                if ((red == 255) && (blue == 255))
+                if ((red == 255) && (blue == 0))
                 { hsv.H = green; }
                 else if (green == 255 && blue == 0)
-                { hsv.H = 256 + red; }
+                { hsv.H = 511 - red; }
                 else if (red == 0 && green == 255)
                 { hsv.H = 512 + blue; }
                 else if (red == 0 && blue == 255)
-                { hsv.H = 768 + green; }
+                { hsv.H = 1023 - green; }
                 else if (green == 0 && blue == 255)
                 { hsv.H = 1024 + red; }
             }
@@ -304,10 +304,10 @@ namespace TALNEVEL
                     {
                         Read_len = LER_PC.Gcode_FS.Read(SendBytes, 8, m_sendlen);
                     }
-                    // The checksum is a running XOR over the bytes in the loop range, stored in
-                    // header byte 6.
+                    // The checksum is a running XOR over every data byte (bytes 8 to Read_len + 7),
+                    // stored in header byte 6.
                     byte CheckSum = 0;
-                    for (int i = 8; i < Read_len; i++)
+                    for (int i = 8; i < Read_len + 8; i++)
                     {
                         CheckSum = (byte)(CheckSum ^ SendBytes[i]);
                     }

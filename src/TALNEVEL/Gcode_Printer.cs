@@ -88,9 +88,9 @@ namespace TALNEVEL
         public const int send_buffer_size = 16;                 //发送缓存
 
         /// <summary>
-        /// Only 1 (UDP) and 2 (serial) are defined.
+        /// Only 0 (UDP) and 1 (serial) are defined.
         /// </summary>
-        public static uint link_method = 1;                     //连接方式 1：UDP 2：串口
+        public static uint link_method = 0;                     //连接方式 0：UDP 1：串口
         public static String IP = "";
         /// <summary>
         /// The default matches the local port that UDP binds to below.

@@ -29,15 +29,15 @@ namespace TALNEVEL
         /// when the tab is entered.
         /// </summary>
         private int prev_tabindex = 0;
-        // 色相，默认H为0（红色），360为（红色）
-        ///		值域：0~360
+        // 色相，默认H为0（红色），小于0为（白色）
+        ///		值域：-1~1279
+        ///			-1   - 白色
         ///			0    - 红色
-        ///			60   - 黄色
-        ///			120  - 绿色
-        ///			180  - 青色
-        ///			240  - 蓝色
-        ///			300  - 紫色
-        ///			360  - 红色
+        ///			255  - 黄色
+        ///			511  - 绿色
+        ///			767  - 青色
+        ///			1023 - 蓝色
+        ///			1279 - 紫色
         ColorHSV hsvColor = new ColorHSV
             {
                 H = 0,
@@ -56,7 +56,9 @@ namespace TALNEVEL
 
         private void Main_Window_Loaded(object sender, RoutedEventArgs e)
         {
-
+            // The Wi-Fi radio is checked in XAML before the window is loaded, when its handler
+            // returns at once; it is applied here, which also fills the PC address for the search.
+            WiFiLink_RadioButton_Checked(WiFiLink_RadioButton, null);
             // Starts the printer search as soon as the window is loaded, without waiting for the
             // user to press Refresh.
             Sreach_3Dprinter_Port();
@@ -1230,19 +1232,36 @@ namespace TALNEVEL
 
         private void Light_color_r_window_TextChanged(object sender, TextChangedEventArgs e)
         {
-
+            Light_color_window_TextChanged(sender);
         }
 
         private void Light_color_g_window_TextChanged(object sender, TextChangedEventArgs e)
         {
-
-
+            Light_color_window_TextChanged(sender);
         }
 
         private void Light_color_b_window_TextChanged(object sender, TextChangedEventArgs e)
         {
+            Light_color_window_TextChanged(sender);
+        }
 
-
+        /// <summary>
+        /// A typed R, G or B value sets the light colour and hsvColor, so a following SliderV move
+        /// keeps that colour. No command is sent and no slider is moved.
+        /// </summary>
+        private void Light_color_window_TextChanged(object sender)
+        {
+            // The sliders write the three fields one at a time from lightColor; a field without
+            // keyboard focus is being written by them, and the others are not written yet.
+            if (this.IsLoaded == false || ((TextBox)sender).IsKeyboardFocused == false)
+                return;
+            byte r, g, b;
+            if (byte.TryParse(light_color_r_window.Text, out r) && byte.TryParse(light_color_g_window.Text, out g) && byte.TryParse(light_color_b_window.Text, out b))
+            {
+                LER_Printer.lightColor = Color.FromRgb(r, g, b);
+                hsvColor = Function.ConvertRgbToHsv(LER_Printer.lightColor);
+                light_color_window.Background = new SolidColorBrush(LER_Printer.lightColor);
+            }
         }
 
         private void SliderV_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
