@@ -112,9 +112,9 @@ namespace TALNEVEL
                 temp = blue;
             }
             hsv.V = temp;
-            red = color.R / hsv.V;
-            green = color.G / hsv.V;
-            blue = color.B / hsv.V;
+            red = Math.Round(color.R / hsv.V);
+            green = Math.Round(color.G / hsv.V);
+            blue = Math.Round(color.B / hsv.V);
             if (red > 255) { red = 255; }
             if (green > 255) { green = 255; }
             if (blue > 255) { blue = 255; }
