@@ -75,15 +75,15 @@ namespace ColorControl
         /// </summary>
         public SolidColorBrush TextForeColor
         {
-            get { return (SolidColorBrush)GetValue(SelectBrushProperty); }
-            set { SetValue(SelectBrushProperty, value); }
+            get { return (SolidColorBrush)GetValue(TextForeColorProperty); }
+            set { SetValue(TextForeColorProperty, value); }
         }
         /// <summary>
         /// 颜色变更属性
         /// </summary>
         public static readonly DependencyProperty TextForeColorProperty =
         DependencyProperty.Register("TextForeColor", typeof(SolidColorBrush), typeof(ColorControlSlider), new FrameworkPropertyMetadata(new SolidColorBrush(Colors.Lime), new
-            PropertyChangedCallback(SelectBrushChanged)));
+            PropertyChangedCallback(TextForeColorChanged)));
         /// <summary>
         /// 颜色变更属性设置 
         /// </summary>
@@ -92,7 +92,9 @@ namespace ColorControl
         private static void TextForeColorChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             ColorControlSlider current = (ColorControlSlider)sender;
-            current.SelectBrush = e.NewValue as SolidColorBrush;
+            // The text colour goes to the page's text: the colour code and the magnifier's label.
+            current.ColorCodeValue.Foreground = e.NewValue as SolidColorBrush;
+            current.ShowPoint.Foreground = e.NewValue as SolidColorBrush;
         }
 
         #endregion 
