@@ -421,7 +421,7 @@ namespace TALNEVEL
         {
             if(LER_PC.isSendingGcodeFile == true)
             {
-                Send_File();
+                lock (File_Transfer_Lock) Send_File();
             }else
             {
                 Send_Command();
@@ -515,12 +515,12 @@ namespace TALNEVEL
         #region 解析传输Gcode文件回复信息
         /// <summary>
         /// Shared end of a transfer for success, for failure, and for the watchdog timeout. The
-        /// speed timer is stopped before the file stream is closed, because its callback reads
-        /// Gcode_FS.Position. send_enable is set again so that queued commands resume.
+        /// speed timer is stopped and released before the file stream is closed, because its
+        /// callback reads Gcode_FS.Position. send_enable is set again so that queued commands resume.
         /// </summary>
         private static void File_TransferEnd()
         {
-            Transfer_speed_timer.Stop();
+            Transfer_speed_timer.Dispose();
             MainWindow.MW.ProgressBar_Window.Dispatcher.Invoke(() =>
             {
                 MainWindow.MW.ProgressBar_Window.Close();
@@ -1114,6 +1114,11 @@ namespace TALNEVEL
         }
         #endregion
         #region 1S 超时处理函数
+        /// <summary>
+        /// Held by the data thread while Send_File reads a packet from Gcode_FS, and by the
+        /// watchdog below while it ends the transfer and closes the stream.
+        /// </summary>
+        static readonly object File_Transfer_Lock = new object();
         public static void Stop_OneSecond_Timer()
         {
             LER_PC.one_second_timer.Dispose();
@@ -1139,10 +1144,11 @@ namespace TALNEVEL
 
             if(LER_PC.isSendingGcodeFile==true)
             {
-                // No packet sent for more than 3 ticks (about 3 s) ends the transfer as failed.
+                // No packet sent for more than 3 ticks (about 3 s) ends the transfer as failed. The
+                // lock keeps the stream open while the data thread is reading a packet from it.
                 if (LER_Printer.ReplyTimeout > 3)
                 {
-                    File_TransferEnd();
+                    lock (File_Transfer_Lock) File_TransferEnd();
                     MessageBox.Show("Gcode file transfer failed !\r\nCommunication is unstable !", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
@@ -1801,6 +1807,8 @@ namespace TALNEVEL
             LER_PC.Gcode_File_send_cancel = false;
             LER_PC.Gcode_send_enable = false;
             LER_PC.Gcode_File_Info = null;
+            Transfer_speed_timer?.Dispose();
+            LER_PC.Gcode_FS?.Close();
             LER_PC.Gcode_FS = null;
             LER_PC.Gcode_File_Progress = (float)0.0;
             LER_PC.receive_count = 0;

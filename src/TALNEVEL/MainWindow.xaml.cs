@@ -688,7 +688,7 @@ namespace TALNEVEL
             }
             // The range is checked on the text before this keystroke, so input stops once the
             // field already holds 500 or more.
-            if (XY_Move_Speed_Window.Text != "")
+            if (XY_Move_Speed_Window.Text != "" && XY_Move_Speed_Window.Text != ".")
             {
                 double N = Convert.ToDouble(XY_Move_Speed_Window.Text);
                 // XY speed range is 0 to just under 500, matching the slider maximum of 500.
@@ -700,11 +700,11 @@ namespace TALNEVEL
         }
 
         /// <summary>
-        /// An empty field is skipped, since it cannot be converted to a number.
+        /// An empty field or a lone dot is skipped, since it cannot be converted to a number.
         /// </summary>
         private void XY_Move_Speed_Window_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (XY_Move_Speed_Window.Text == "")return;
+            if (XY_Move_Speed_Window.Text == "" || XY_Move_Speed_Window.Text == ".")return;
             XY_Move_Speed_Slider.Value=Convert.ToDouble(XY_Move_Speed_Window.Text);
         }
 
@@ -725,7 +725,7 @@ namespace TALNEVEL
 
         private void ZE_Move_Speed_Window_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (ZE_Move_Speed_Window.Text == "") return;
+            if (ZE_Move_Speed_Window.Text == "" || ZE_Move_Speed_Window.Text == ".") return;
             ZE_Move_Speed_Slider.Value = Convert.ToDouble(ZE_Move_Speed_Window.Text);
         }
 
@@ -737,7 +737,7 @@ namespace TALNEVEL
             {
                 e.Handled = true;
             }
-            if (ZE_Move_Speed_Window.Text != "")
+            if (ZE_Move_Speed_Window.Text != "" && ZE_Move_Speed_Window.Text != ".")
             {
                 double N = Convert.ToDouble(ZE_Move_Speed_Window.Text);
                 // ZE speed is limited in the same way, at 100, the ZE slider maximum.
@@ -753,186 +753,188 @@ namespace TALNEVEL
         private void Y_Move_100_A_Button1_Click(object sender, RoutedEventArgs e)
         {
             // The field holds mm/s and F takes mm/min, so it is multiplied by 60; 100 mm/s sends
-            // "G0 R Y100 F6000". Convert.ToInt32 requires the field to hold whole-number text.
-            Function.Push_Command_Send_Buffer("G0 R Y" + 100 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+            // "G0 R Y100 F6000". The speed is read from the slider, which the field keeps in step:
+            // a decimal speed is rounded to a whole F, and an empty or lone-dot field sends the
+            // last speed.
+            Function.Push_Command_Send_Buffer("G0 R Y" + 100 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Y_Move_10_A_Button1_Click(object sender, RoutedEventArgs e)
         {
-            Function.Push_Command_Send_Buffer("G0 R Y" + 10 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+            Function.Push_Command_Send_Buffer("G0 R Y" + 10 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
 
         }
 
         private void Y_Move_1_A_Button1_Click(object sender, RoutedEventArgs e)
         {
-            Function.Push_Command_Send_Buffer("G0 R Y" + 1 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));    
+            Function.Push_Command_Send_Buffer("G0 R Y" + 1 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));    
         }
 
         private void Y_Move_0_1_A_Button1_Click(object sender, RoutedEventArgs e)
         {
             // The 0.1 mm step is written as a literal, since the whole-number jogs above build
             // their distance from an int.
-            Function.Push_Command_Send_Buffer("G0 R Y0.1" + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+            Function.Push_Command_Send_Buffer("G0 R Y0.1" + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
 
         }
 
         private void X_Move_100_A_Button_Click(object sender, RoutedEventArgs e)
         {
             
-              Function.Push_Command_Send_Buffer("G0 R X" + 100 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+              Function.Push_Command_Send_Buffer("G0 R X" + 100 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         
         }
 
         private void X_Move_10_A_Button_Click(object sender, RoutedEventArgs e)
         {
-          Function.Push_Command_Send_Buffer("G0 R X" + 10 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R X" + 10 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void X_Move_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
-         Function.Push_Command_Send_Buffer("G0 R X" + 1 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R X" + 1 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void X_Move_0_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
-        Function.Push_Command_Send_Buffer("G0 R X0.1" + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R X0.1" + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Y_Move_100_B_Button_Click(object sender, RoutedEventArgs e)
         {
         // The negative int concatenates with its sign, giving "G0 R Y-100 F…".
-        Function.Push_Command_Send_Buffer("G0 R Y" + -100 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R Y" + -100 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Y_Move_10_B_Button_Click(object sender, RoutedEventArgs e)
         {
-          Function.Push_Command_Send_Buffer("G0 R Y" + -10 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R Y" + -10 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Y_Move_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
-         Function.Push_Command_Send_Buffer("G0 R Y" +-1 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R Y" +-1 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Y_Move_0_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
-        Function.Push_Command_Send_Buffer("G0 R Y-0.1" + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R Y-0.1" + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
          
         private void X_Move_100_B_Button_Click(object sender, RoutedEventArgs e)
         {
-        Function.Push_Command_Send_Buffer("G0 R X" + -100 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R X" + -100 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void X_Move_10_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R X" + -10 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R X" + -10 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void X_Move_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
-         Function.Push_Command_Send_Buffer("G0 R X" + -1 + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R X" + -1 + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void X_Move_0_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
-        Function.Push_Command_Send_Buffer("G0 R X-0.1" + " F" + 60 * Convert.ToInt32(XY_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R X-0.1" + " F" + Convert.ToInt32(60 * XY_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_100_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
           // Z and E jogs take their speed from the ZE field; 10 mm/s becomes F600.
-          Function.Push_Command_Send_Buffer("G0 R Z" + 100 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R Z" + 100 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_10_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R Z" + 10 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R Z" + 10 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-            Function.Push_Command_Send_Buffer("G0 R Z" + 1 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+            Function.Push_Command_Send_Buffer("G0 R Z" + 1 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_0_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-        Function.Push_Command_Send_Buffer("G0 R Z0.1" + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R Z0.1" + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_100_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-         Function.Push_Command_Send_Buffer("G0 R E" + 100 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R E" + 100 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_10_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R E" + 10 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R E" + 10 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R E" + 1 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R E" + 1 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_0_1_A_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R E0.1" + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R E0.1" + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_100_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-         Function.Push_Command_Send_Buffer("G0 R Z" + -100 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R Z" + -100 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_10_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-         Function.Push_Command_Send_Buffer("G0 R Z" + -10 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R Z" + -10 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-         Function.Push_Command_Send_Buffer("G0 R Z" + -1 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R Z" + -1 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void Z_Move_0_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-         Function.Push_Command_Send_Buffer("G0 R Z-0.1" + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R Z-0.1" + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_100_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R E" + -100 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R E" + -100 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_10_B_Button_Click(object sender, RoutedEventArgs e)
         {
-        Function.Push_Command_Send_Buffer("G0 R E" + -10 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+        Function.Push_Command_Send_Buffer("G0 R E" + -10 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
 
-          Function.Push_Command_Send_Buffer("G0 R E" +-1 + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+          Function.Push_Command_Send_Buffer("G0 R E" +-1 + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void E_Move_0_1_B_Button_Click(object sender, RoutedEventArgs e)
         {
-         Function.Push_Command_Send_Buffer("G0 R E-0.1" + " F" + 60 * Convert.ToInt32(ZE_Move_Speed_Window.Text));
+         Function.Push_Command_Send_Buffer("G0 R E-0.1" + " F" + Convert.ToInt32(60 * ZE_Move_Speed_Slider.Value));
         }
 
         private void X_homeButton_Click(object sender, RoutedEventArgs e)
@@ -1407,8 +1409,8 @@ namespace TALNEVEL
 
         private void Feedrate_multiple_down_button_Click(object sender, RoutedEventArgs e)
         {int temp = Convert.ToInt32(Feedrate_Multiple_Value.Text);
-            // Decrements only above 11, so the lowest value reached is 10, the slider minimum.
-            if(temp >11)
+            // Decrements only above 10, so the lowest value reached is 10, the slider minimum.
+            if(temp >10)
             {
                 temp--;
                 Feedrate_Multiple_Value.Text = temp.ToString();
@@ -1461,7 +1463,7 @@ namespace TALNEVEL
         {
             int temp = Convert.ToInt32(Extrusion_Multiple_Value.Text);
             // Extrusion uses the same 10–200% range as feedrate.
-            if (temp > 11)
+            if (temp > 10)
             {
                 temp--;
                 Extrusion_Multiple_Value.Text = temp.ToString();
