@@ -176,7 +176,7 @@ namespace TALNEVEL
         {
             if (LER_Printer.connect_status == true)
             {
-                int next_write_index = (LER_PC.send_buffer_wp + 1) % 16;
+                int next_write_index = (LER_PC.send_buffer_wp + 1) % LER_PC.send_buffer_size;
                 // The buffer is full when the next write index would reach the read index.
                 if (next_write_index == LER_PC.send_buffer_rp)  //判断发送缓冲区是否已经满
                 {
@@ -442,7 +442,7 @@ namespace TALNEVEL
             }
             else
             {
-                return ((LER_PC.send_buffer_wp - LER_PC.send_buffer_rp) + 16);
+                return ((LER_PC.send_buffer_wp - LER_PC.send_buffer_rp) + LER_PC.send_buffer_size);
             }
         }
 
@@ -748,7 +748,7 @@ namespace TALNEVEL
                         LER_PC.send_buffer[LER_PC.send_buffer_rp] = "";
                         if (LER_PC.send_buffer_rp != LER_PC.send_buffer_wp)
                         {
-                            LER_PC.send_buffer_rp = (LER_PC.send_buffer_rp + 1) % 16;
+                            LER_PC.send_buffer_rp = (LER_PC.send_buffer_rp + 1) % LER_PC.send_buffer_size;
                         }
                     }
                 }
@@ -1108,7 +1108,7 @@ namespace TALNEVEL
             // the write index.
             if (LER_PC.send_buffer_rp != LER_PC.send_buffer_wp)
             {
-                LER_PC.send_buffer_rp = (LER_PC.send_buffer_rp + 1) % 16;//待发送Gcode
+                LER_PC.send_buffer_rp = (LER_PC.send_buffer_rp + 1) % LER_PC.send_buffer_size;//待发送Gcode
             }
 
         }
