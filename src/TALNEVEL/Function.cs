@@ -80,12 +80,11 @@ namespace TALNEVEL
             if (colorhsv.H < 0) { RGB[0] = 255; RGB[1] = 255; RGB[2] = 255; }
             else if (colorhsv.H < 256) { RGB[0] = 255;  RGB[1] = (colorhsv.H); RGB[2] = 0; }
             else if (colorhsv.H < 512) { RGB[0] = 511 - colorhsv.H; RGB[1] = 255;  RGB[2] = 0; }
-            else if (colorhsv.H < 768) { RGB[0] = 0;  RGB[1] = 255; RGB[2] = colorhsv.H - 512 * 1; }
+            else if (colorhsv.H < 768) { RGB[0] = 0;  RGB[1] = 255; RGB[2] = colorhsv.H - 512; }
             else if (colorhsv.H < 1024) { RGB[0] = 0; RGB[1] = 1023 - colorhsv.H; RGB[2] = 255; }
             else { RGB[0] = colorhsv.H - 1024; RGB[1] = 0; RGB[2] = 255; }
 
-            double localRGB = colorhsv.V;
-            RGB[0] = RGB[0] * localRGB; RGB[1] = RGB[1] * localRGB; RGB[2] = RGB[2] * localRGB;
+            RGB[0] = RGB[0] * colorhsv.V; RGB[1] = RGB[1] * colorhsv.V; RGB[2] = RGB[2] * colorhsv.V;
 
             return Color.FromRgb(Convert.ToByte(RGB[0]), Convert.ToByte(RGB[1]), Convert.ToByte(RGB[2]));
         }
@@ -286,7 +285,7 @@ namespace TALNEVEL
                 // The file offset comes from the packet index the printer asked for, so a repeated
                 // request re-reads the same slice. For example, packet 3 starts at 3 * 1442 =
                 // 4326.
-                LER_PC.Gcode_FS.Position = (long)(LER_PC.Gcode_File_Count * m_sendlen);
+                LER_PC.Gcode_FS.Position = LER_PC.Gcode_File_Count * m_sendlen;
                 // If the offset is at or past the end of the file, nothing is sent and
                 // Gcode_send_enable stays set.
                 if (LER_PC.Gcode_FS.Position < LER_PC.Gcode_FS.Length)  //判断是否最后一包
@@ -320,7 +319,7 @@ namespace TALNEVEL
                     SendBytes[3] = (byte)((LER_PC.Gcode_File_Count >> 0) & (0x000000FF));
                     SendBytes[4] = (byte)((Read_len >> 8) & (0x00FF));
                     SendBytes[5] = (byte)((Read_len) & (0x00FF));
-                    SendBytes[6] = (byte)CheckSum;
+                    SendBytes[6] = CheckSum;
                     SendBytes[7] = (0x55);
 
                     if (LER_PC.link_method == 0)  //无线连接方式
@@ -349,13 +348,13 @@ namespace TALNEVEL
 
                     // Percent sent, taken after the read, so it shows where the stream ends up.
                     // For example, 4326 of 43260 bytes gives 10.0.
-                    float speed = (float)100 * (float)LER_PC.Gcode_FS.Position / (float)LER_PC.Gcode_FS.Length;
+                    float speed = 100f * LER_PC.Gcode_FS.Position / LER_PC.Gcode_FS.Length;
                     // BeginInvoke does not wait for the UI thread, so the data loop keeps going
                     // while the progress window updates.
                     MainWindow.MW.ProgressBar_Window.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         MainWindow.MW.ProgressBar_Window.ProgressValue.Text = speed.ToString("0.0") + "%";
-                        MainWindow.MW.ProgressBar_Window.Progress_Bar.Value = (double)speed;
+                        MainWindow.MW.ProgressBar_Window.Progress_Bar.Value = speed;
                         MainWindow.MW.ProgressBar_Window.send_file_speed.Text = file_transfer_speed.ToString() + "KB/s";
                         MainWindow.MW.ProgressBar_Window.file_progress.Text = (LER_PC.Gcode_FS.Position / 1024).ToString("0.0") + "KB / "+(LER_PC.Gcode_FS.Length/1024).ToString("0.0") + "KB";
                     }));
@@ -804,7 +803,7 @@ namespace TALNEVEL
                 LER_Printer.progress = Convert.ToDouble(Get_String_Value(M86_reply_string, "P:", out valuestr));
                 LER_Printer.feedrate_multiplier = Convert.ToDouble(Get_String_Value(M86_reply_string, "I:", out valuestr));
                 LER_Printer.extrude_multiply = Convert.ToDouble(Get_String_Value(M86_reply_string, "J:", out valuestr));
-                LER_Printer.linear_advance = (double)Convert.ToDouble(Get_String_Value(M86_reply_string, "K:", out valuestr));
+                LER_Printer.linear_advance = Convert.ToDouble(Get_String_Value(M86_reply_string, "K:", out valuestr));
                 MainWindow.MW.Dispatcher.Invoke(() =>
                 {
                     MainWindow.MW.Z_trim_Value.Text =Get_String_Value(M86_reply_string, "Zt:", out valuestr);
@@ -825,7 +824,7 @@ namespace TALNEVEL
                         MainWindow.MW.Printing_GroupBox.Visibility = Visibility.Visible;
                     }
                     MainWindow.MW.Print_ProgressValue.Text = LER_Printer.progress.ToString();
-                    MainWindow.MW.Print_ProgressBar.Value = (double)LER_Printer.progress;
+                    MainWindow.MW.Print_ProgressBar.Value = LER_Printer.progress;
                     MainWindow.MW.PrintFileName_TextBlock.Text =": " + ParsingString(M86_reply_string, "N:");
                     if (LER_PC.Move_Slider != 9)
                     {
@@ -847,7 +846,7 @@ namespace TALNEVEL
                     }
 
                     // D: equal to 1 checks the auto power-off box. Any other value clears it.
-                    MainWindow.MW.Power_Auto_Off_Check.IsChecked = ((Convert.ToDouble(Get_String_Value(M86_reply_string, "D:", out valuestr)) == 1) ? true : false);
+                    MainWindow.MW.Power_Auto_Off_Check.IsChecked = Convert.ToDouble(Get_String_Value(M86_reply_string, "D:", out valuestr)) == 1;
                 });
             }
             else if (M86_reply_string.Contains("X:") && M86_reply_string.Contains("Y:") && M86_reply_string.Contains("Z:") && M86_reply_string.Contains("E:"))//返回值中不包 含打印信息
@@ -1155,8 +1154,7 @@ namespace TALNEVEL
             else
             {
                 //发送 M86 查找打印机当前打印状态
-                int send = 0;
-                send =Function.Send_string("M86\r\n");
+                int send = Function.Send_string("M86\r\n");
                 // Send_string returns -1 when nothing was sent, so the counter only counts real
                 // sends.
                 if(send>=0)
@@ -1320,7 +1318,7 @@ namespace TALNEVEL
         {
             LER_PC.send_buffer_wp = 0;
             LER_PC.send_buffer_rp = 0;
-            Array.Clear(LER_PC.send_buffer, (int)0, LER_PC.send_buffer.Length);
+            Array.Clear(LER_PC.send_buffer, 0, LER_PC.send_buffer.Length);
             LER_PC.receive_buffer = ("");
             LER_PC.send_enable = true;
             LER_PC.isSendingGcodeFile = false;
@@ -1619,7 +1617,7 @@ namespace TALNEVEL
                 // Without a valid printer address no endpoint is built and the test fails at once.
                 if (IPAddress.TryParse(LER_Printer.IP, out ip) == true)//验证IP地址是否为(0.0.0.0)类型
                 {
-                    LER_Printer.EndPoint = new IPEndPoint(IPAddress.Parse(LER_Printer.IP), Convert.ToInt16(LER_Printer.IP_Port));
+                    LER_Printer.EndPoint = new IPEndPoint(ip, Convert.ToInt16(LER_Printer.IP_Port));
                     while (LER_PC.UDP.Available != 0)
                     {
                         try
@@ -1801,16 +1799,16 @@ namespace TALNEVEL
             LER_PC.isSendingGcodeFile = false;
             LER_PC.Gcode_File_Path = ("");
             LER_PC.Gcode_File_Name = ("");
-            LER_PC.Gcode_File_Size = (long)0;
-            LER_PC.Gcode_File_Offset = (ulong)0;
-            LER_PC.Gcode_File_Count = (uint)0;
+            LER_PC.Gcode_File_Size = 0;
+            LER_PC.Gcode_File_Offset = 0;
+            LER_PC.Gcode_File_Count = 0;
             LER_PC.Gcode_File_send_cancel = false;
             LER_PC.Gcode_send_enable = false;
             LER_PC.Gcode_File_Info = null;
             Transfer_speed_timer?.Dispose();
             LER_PC.Gcode_FS?.Close();
             LER_PC.Gcode_FS = null;
-            LER_PC.Gcode_File_Progress = (float)0.0;
+            LER_PC.Gcode_File_Progress = 0;
             LER_PC.receive_count = 0;
             LER_PC.send_count = 0;
             // BeginInvoke is used because this can run on the data thread and must not wait for

@@ -108,9 +108,9 @@ namespace TALNEVEL
             // into the file data.
             if (LER_PC.isSendingGcodeFile)
                 return;
-            string send_str = Send_Window.Text.ToString();
+            string send_str = Send_Window.Text;
             // An empty line is refused here and never reaches the send queue.
-            if (send_str.ToString() == "")
+            if (send_str == "")
                 MessageBox.Show("Sending content cannot be empty!!", "Attention", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             else
             {
@@ -692,7 +692,7 @@ namespace TALNEVEL
             {
                 double N = Convert.ToDouble(XY_Move_Speed_Window.Text);
                 // XY speed range is 0 to just under 500, matching the slider maximum of 500.
-                if (N >= 500 || N < (double)0)
+                if (N >= 500 || N < 0)
                 {
                     e.Handled = true;
                 }
@@ -741,7 +741,7 @@ namespace TALNEVEL
             {
                 double N = Convert.ToDouble(ZE_Move_Speed_Window.Text);
                 // ZE speed is limited in the same way, at 100, the ZE slider maximum.
-                if (N >= 100 || N <(double)0)
+                if (N >= 100 || N < 0)
                 {
                     e.Handled = true;
                 }
