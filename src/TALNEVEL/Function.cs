@@ -348,13 +348,13 @@ namespace TALNEVEL
 
                     // Percent sent, taken after the read, so it shows where the stream ends up.
                     // For example, 4326 of 43260 bytes gives 10.0.
-                    float speed = 100f * LER_PC.Gcode_FS.Position / LER_PC.Gcode_FS.Length;
+                    float progress = 100f * LER_PC.Gcode_FS.Position / LER_PC.Gcode_FS.Length;
                     // BeginInvoke does not wait for the UI thread, so the data loop keeps going
                     // while the progress window updates.
                     MainWindow.MW.ProgressBar_Window.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        MainWindow.MW.ProgressBar_Window.ProgressValue.Text = speed.ToString("0.0") + "%";
-                        MainWindow.MW.ProgressBar_Window.Progress_Bar.Value = speed;
+                        MainWindow.MW.ProgressBar_Window.ProgressValue.Text = progress.ToString("0.0") + "%";
+                        MainWindow.MW.ProgressBar_Window.Progress_Bar.Value = progress;
                         MainWindow.MW.ProgressBar_Window.send_file_speed.Text = file_transfer_speed.ToString() + "KB/s";
                         MainWindow.MW.ProgressBar_Window.file_progress.Text = (LER_PC.Gcode_FS.Position / 1024).ToString("0.0") + "KB / "+(LER_PC.Gcode_FS.Length/1024).ToString("0.0") + "KB";
                     }));
@@ -1025,17 +1025,17 @@ namespace TALNEVEL
                                 MainWindow.MW.USB_Disk_Check_Button.IsChecked = false;
                             }));
 
-                            int rev;
-                            int fend;
-                            rev = Gcode_reply_string.IndexOf(("Begin file list\r\n"));
-                            fend = Gcode_reply_string.IndexOf(("End file list\r\n"));
-                            if (rev >= 0 && fend >= 0)
+                            int list_begin;
+                            int list_end;
+                            list_begin = Gcode_reply_string.IndexOf(("Begin file list\r\n"));
+                            list_end = Gcode_reply_string.IndexOf(("End file list\r\n"));
+                            if (list_begin >= 0 && list_end >= 0)
                             {
                                 // Only the lines between "Begin file list" and "End file list" are
                                 // kept. Because the text is cut just before "End file list", the
                                 // split usually leaves a trailing empty entry.
-                                Gcode_reply_string = Gcode_reply_string.Remove(fend);//去除 End file list 及后面的数据
-                                Gcode_reply_string = Gcode_reply_string.Substring(rev + ("Begin file list\r\n").Length);//去除Begin file list 之前的数据
+                                Gcode_reply_string = Gcode_reply_string.Remove(list_end);//去除 End file list 及后面的数据
+                                Gcode_reply_string = Gcode_reply_string.Substring(list_begin + ("Begin file list\r\n").Length);//去除Begin file list 之前的数据
                                 string[] str_arr = Gcode_reply_string.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                                 for (int i = 0; i < str_arr.Length; i++)
                                 {
@@ -1073,14 +1073,14 @@ namespace TALNEVEL
                                 MainWindow.MW.SD_Check_Button.IsChecked = false;
                             }));
 
-                            int first;
-                            int second;
-                            first = Gcode_reply_string.IndexOf(("Begin file list\r\n"));
-                            second = Gcode_reply_string.IndexOf(("End file list\r\n"));
-                            if (first >= 0 && second >= 0)
+                            int list_begin;
+                            int list_end;
+                            list_begin = Gcode_reply_string.IndexOf(("Begin file list\r\n"));
+                            list_end = Gcode_reply_string.IndexOf(("End file list\r\n"));
+                            if (list_begin >= 0 && list_end >= 0)
                             {
-                                Gcode_reply_string = Gcode_reply_string.Remove(second);//去除 End file list 及后面的数据
-                                Gcode_reply_string = Gcode_reply_string.Substring(first + ("Begin file list\r\n").Length);//去除Begin file list 之前的数据
+                                Gcode_reply_string = Gcode_reply_string.Remove(list_end);//去除 End file list 及后面的数据
+                                Gcode_reply_string = Gcode_reply_string.Substring(list_begin + ("Begin file list\r\n").Length);//去除Begin file list 之前的数据
                                 string[] str_arr = Gcode_reply_string.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                                 for (int i = 0; i < str_arr.Length; i++)
                                 {
@@ -1211,15 +1211,15 @@ namespace TALNEVEL
             int ok = showstr.IndexOf("ok\r\n");
             if (ok >= 0)
             {
-                int bo = showstr.IndexOf("echo:>:<");
+                int status_index = showstr.IndexOf("echo:>:<");
                 String tempstr = showstr;
-                if (bo >= 0)
+                if (status_index >= 0)
                 {
-                    if (bo < ok)
+                    if (status_index < ok)
                     {
                         // The status reply comes before the first "ok", so it is removed and
                         // everything else is shown.
-                        tempstr = showstr.Remove(bo, ok - bo + ("ok\r\n").Length);
+                        tempstr = showstr.Remove(status_index, ok - status_index + ("ok\r\n").Length);
                         showstr = "";
                     }
                     else
@@ -1336,7 +1336,7 @@ namespace TALNEVEL
         /// </summary>
         private static void Process_Data()
         {
-            int loop_iancre = 0;
+            int loop_count = 0;
             Process_Data_Init();
             Start_OneSecond_Timer();
             while (LER_Printer.connect_status == true)
@@ -1348,12 +1348,12 @@ namespace TALNEVEL
                 });
                 Receive_data();
                 Parse_data();
-                loop_iancre++;
+                loop_count++;
                 // Sleeps 1 ms every 21 passes, so the loop gives up the CPU without slowing down
                 // packet sends much.
-                if (loop_iancre > 20)
+                if (loop_count > 20)
                 {
-                    loop_iancre = 0;
+                    loop_count = 0;
                     Thread.Sleep(1);
                 }
             }
@@ -1387,10 +1387,10 @@ namespace TALNEVEL
                 LER_Printer.IP_Port = "8686";
                 // Assumes LER_PC.IP is a dotted IPv4 string with four parts.
                 string[] ip_group = LER_PC.IP.Split('.');
-                string ew_command = "<M888 A" +
+                string search_command = "<M888 A" +
                     ip_group[0] + " B" + ip_group[1] + " C" + ip_group[2] + " D" + ip_group[3] +
                     " P" + LER_PC.IP_Port + ">\r\n";//添加IP和端口号
-                Byte[] sendBytes = Encoding.GetEncoding("GBK").GetBytes(ew_command);
+                Byte[] sendBytes = Encoding.GetEncoding("GBK").GetBytes(search_command);
                 IPEndPoint clientIpe = new IPEndPoint(IPAddress.Any, Convert.ToInt16(LER_Printer.IP_Port));
                 string temp = "";
                 LER_PC.UDP.EnableBroadcast = true;
