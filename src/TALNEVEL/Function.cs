@@ -260,7 +260,7 @@ namespace TALNEVEL
         static System.Timers.Timer Transfer_speed_timer = null;
         static int file_transfer_speed = 0;
         static long prev_file_position = 0;
-        private static void Calcuation_FileTransferSpeed(System.Object sender, EventArgs e)
+        private static void Calculation_FileTransferSpeed(System.Object sender, EventArgs e)
         {
             // Runs once per second, so the position change in bytes divided by 1024 is KB/s. For
             // example, 51200 new bytes gives 50.
@@ -645,9 +645,9 @@ namespace TALNEVEL
         #endregion
         #region 解析M86回复信息
         //用于计数printer发生的温度变化
-        static int P0TargetTtemperatureChangeCount = 0;
-        static int P1TargetTtemperatureChangeCount = 0;
-        static int BEDTargetTtemperatureChangeCount = 0;
+        static int P0TargetTemperatureChangeCount = 0;
+        static int P1TargetTemperatureChangeCount = 0;
+        static int BEDTargetTemperatureChangeCount = 0;
         static int fan0ChangeCount = 0;
         static int fan1ChangeCount = 1;
         /// <summary>
@@ -675,8 +675,8 @@ namespace TALNEVEL
             // A matching reply, or an active drag, resets the counter, so only consecutive
             // differences count.
             if ((t_target_temperature_P0 != LER_Printer.target_temperature_P0) && (LER_PC.Move_Slider != 1))
-            { P0TargetTtemperatureChangeCount++; }
-            else { P0TargetTtemperatureChangeCount = 0; }
+            { P0TargetTemperatureChangeCount++; }
+            else { P0TargetTemperatureChangeCount = 0; }
 
             double t_target_temperature_P1 = LER_Printer.target_temperature_P1;
             if (M86_reply_string.Contains("T1:"))
@@ -685,8 +685,8 @@ namespace TALNEVEL
                 t_target_temperature_P1 = Convert.ToDouble(Get_String_Value(valuestr, "/", out valuestr));
             }
             if ((t_target_temperature_P1 != LER_Printer.target_temperature_P1) && (LER_PC.Move_Slider != 2))
-            { P1TargetTtemperatureChangeCount++; }
-            else { P1TargetTtemperatureChangeCount = 0; }
+            { P1TargetTemperatureChangeCount++; }
+            else { P1TargetTemperatureChangeCount = 0; }
 
             double t_target_temperature_B = LER_Printer.target_temperature_B;
             if (M86_reply_string.Contains("B:"))
@@ -695,8 +695,8 @@ namespace TALNEVEL
                 t_target_temperature_B = Convert.ToDouble(Get_String_Value(valuestr, "/", out valuestr));
             }
             if ((t_target_temperature_B != LER_Printer.target_temperature_B) && (LER_PC.Move_Slider != 3))
-            { BEDTargetTtemperatureChangeCount++; }
-            else { BEDTargetTtemperatureChangeCount = 0; }
+            { BEDTargetTemperatureChangeCount++; }
+            else { BEDTargetTemperatureChangeCount = 0; }
 
             double t_fan0 = LER_Printer.fan0;
             if (M86_reply_string.Contains("F0:"))
@@ -717,7 +717,7 @@ namespace TALNEVEL
 
             if (M86_reply_string.Contains("A:"))
             {
-                LER_Printer.active_exturder = Convert.ToByte(Get_String_Value(M86_reply_string, "A:", out valuestr));
+                LER_Printer.active_extruder = Convert.ToByte(Get_String_Value(M86_reply_string, "A:", out valuestr));
             }
 
             if (M86_reply_string.Contains("H:"))
@@ -758,21 +758,21 @@ namespace TALNEVEL
 
                 // A count of 2 means two consecutive replies disagreed. Only then are the stored
                 // target and the slider updated.
-                if (P0TargetTtemperatureChangeCount > 1)
+                if (P0TargetTemperatureChangeCount > 1)
                 {
-                    P0TargetTtemperatureChangeCount = 0;
+                    P0TargetTemperatureChangeCount = 0;
                     LER_Printer.target_temperature_P0 = t_target_temperature_P0;
                     MainWindow.MW.Hotend0_temperature_slider.Value = LER_Printer.target_temperature_P0;
                 }
-                if (P1TargetTtemperatureChangeCount > 1)
+                if (P1TargetTemperatureChangeCount > 1)
                 {
-                    P1TargetTtemperatureChangeCount = 0;
+                    P1TargetTemperatureChangeCount = 0;
                     LER_Printer.target_temperature_P1 = t_target_temperature_P1;
                     MainWindow.MW.Hotend1_temperature_slider.Value = LER_Printer.target_temperature_P1;
                 }
-                if (BEDTargetTtemperatureChangeCount > 1)
+                if (BEDTargetTemperatureChangeCount > 1)
                 {
-                    BEDTargetTtemperatureChangeCount = 0;
+                    BEDTargetTemperatureChangeCount = 0;
                     LER_Printer.target_temperature_B = t_target_temperature_B;
                     MainWindow.MW.Hotbed_temperature_slider.Value = LER_Printer.target_temperature_B;
                 }
@@ -869,8 +869,8 @@ namespace TALNEVEL
                     MainWindow.MW.Y_axis_coordinate_window.Text = Get_String_Value(M86_reply_string, "Y:", out valuestr) + "mm";
                     MainWindow.MW.Z_axis_coordinate_window.Text = Get_String_Value(M86_reply_string, "Z:", out valuestr) + "mm";
 
-                    MainWindow.MW.LA_icon.Visibility = ((LER_Printer.active_exturder == 0) ? Visibility.Visible : Visibility.Collapsed);
-                    MainWindow.MW.RA_icon.Visibility = ((LER_Printer.active_exturder == 1) ? Visibility.Visible : Visibility.Collapsed);
+                    MainWindow.MW.LA_icon.Visibility = ((LER_Printer.active_extruder == 0) ? Visibility.Visible : Visibility.Collapsed);
+                    MainWindow.MW.RA_icon.Visibility = ((LER_Printer.active_extruder == 1) ? Visibility.Visible : Visibility.Collapsed);
 
                     MainWindow.MW.hotend0_icon.Visibility = ((LER_Printer.active_hotend == 0) ? Visibility.Visible : Visibility.Collapsed);
                     MainWindow.MW.hotend1_icon.Visibility = ((LER_Printer.active_hotend == 1) ? Visibility.Visible : Visibility.Collapsed);
@@ -982,7 +982,7 @@ namespace TALNEVEL
                         // of the file.
                         prev_file_position = 0;             //计算传输速度
                         Transfer_speed_timer = new System.Timers.Timer(1000);
-                        Transfer_speed_timer.Elapsed += new System.Timers.ElapsedEventHandler(Calcuation_FileTransferSpeed);//到达时间的时候执行事件；
+                        Transfer_speed_timer.Elapsed += new System.Timers.ElapsedEventHandler(Calculation_FileTransferSpeed);//到达时间的时候执行事件；
                         Transfer_speed_timer.AutoReset = true;//设置是执行一次（false）还是一直执行(true)；
                         Transfer_speed_timer.Start();
                     }
@@ -1370,7 +1370,7 @@ namespace TALNEVEL
         /// <summary>
         /// 查找可用打印机端口
         /// </summary>
-        public static void Sreach_3Dprinter_Port()
+        public static void Search_3Dprinter_Port()
         {
             MainWindow.MW.Dispatcher.Invoke(() =>
             {

@@ -65,7 +65,7 @@ namespace TALNEVEL
         public static double fan0 = 0;
         public static double fan1 = 0;
         public static Color lightColor = Colors.White;
-        public static uint active_exturder = 0;
+        public static uint active_extruder = 0;
         public static uint active_hotend = 0;
 
         public static double progress = 0;
@@ -144,7 +144,7 @@ namespace TALNEVEL
         public static bool Adjust_P0_temperature = false;                   //调节了p0温度
         public static int Move_Slider = 0;                                  //滑块点击
 
-        public static System.Threading.Timer sreach_timer;
+        public static System.Threading.Timer search_timer;
     } 
 
 }

@@ -61,7 +61,7 @@ namespace TALNEVEL
             WiFiLink_RadioButton_Checked(WiFiLink_RadioButton, null);
             // Starts the printer search as soon as the window is loaded, without waiting for the
             // user to press Refresh.
-            Sreach_3Dprinter_Port();
+            Search_3Dprinter_Port();
             webtest.Navigate("https://www.printer-vendor.example");
         }
 
@@ -972,14 +972,14 @@ namespace TALNEVEL
         {
             // T0 is sent only when extruder 1 is active, so clicking the tool already in use sends
             // nothing.
-            if(LER_Printer.active_exturder==1)
+            if(LER_Printer.active_extruder==1)
             Function.Push_Command_Send_Buffer("T0");
         }
 
         private void Extruder1_Click(object sender, RoutedEventArgs e)
         {
             // T1 is likewise sent only when extruder 0 is active.
-            if (LER_Printer.active_exturder == 0)
+            if (LER_Printer.active_extruder == 0)
             Function.Push_Command_Send_Buffer("T1");
         }
 
@@ -1600,12 +1600,12 @@ namespace TALNEVEL
     {
         #region Communication link method
 
-        private void Sreach_3Dprinter_Port()
+        private void Search_3Dprinter_Port()
         {
             Printer_IP_ComboBox.Items.Clear();
             // A background thread does not keep the process alive when the window closes; the
             // combo box is emptied first so old results are not kept.
-            Thread thread = new Thread(Function.Sreach_3Dprinter_Port);
+            Thread thread = new Thread(Function.Search_3Dprinter_Port);
             thread.IsBackground = true;
             thread.Start();
         }
@@ -1641,7 +1641,7 @@ namespace TALNEVEL
             if (PCIP_GroupBox.Visibility == Visibility.Collapsed)
             {
                 PCIP_GroupBox.Visibility = Visibility.Visible;
-                this.Sreach_3Dprinter_Port();
+                this.Search_3Dprinter_Port();
             }
         }
 
@@ -1658,13 +1658,13 @@ namespace TALNEVEL
             if (PCIP_GroupBox.Visibility == Visibility.Visible)
             {
                 PCIP_GroupBox.Visibility = Visibility.Collapsed;
-                this.Sreach_3Dprinter_Port();
+                this.Search_3Dprinter_Port();
             }    
         }
 
         private void PortRefreshButton_Click(object sender, RoutedEventArgs e)
         {
-            this.Sreach_3Dprinter_Port();
+            this.Search_3Dprinter_Port();
         }
         #endregion
 
