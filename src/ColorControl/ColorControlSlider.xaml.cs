@@ -108,7 +108,7 @@ namespace ColorControl
         ControlColors ColorPanelColors = new ControlColors();
        
         #endregion
-        #region  06页"增加颜色设置控件" 界面设置项逻辑
+        #region  "增加颜色设置控件" 界面设置项逻辑
 
         public ColorControlSlider()
         {
